@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using FilterWebPart.Licensing;
 using Xunit;
 using License = FilterWebPart.Licensing.License;
+using InstallerLicense = LicenseInstaller.License;
 
 namespace FilterWebPart.Tests
 {
@@ -35,9 +36,18 @@ namespace FilterWebPart.Tests
         [Fact]
         public void LicenceCheckStaysInForce()
         {
-            Assert.False(LicensePublicKey.IsValidLicense(Convert.ToBase64String(Enumerable.Repeat((byte)1, 40).ToArray()), LicenseData.GetLicenseData("intranet", "Ann", date)));
             Assert.True(License.IsTrial("unlicensed.example"));
             Assert.True(License.IsTrialExpired);
+        }
+
+        [Fact]
+        public void InstallerRefusesALicenceThatThePublicKeyDidNotSign()
+        {
+            var data = new LicenseData { License = Convert.ToBase64String(Enumerable.Repeat((byte)1, 40).ToArray()), Host = "intranet", User = "Ann", Date = date };
+
+            Assert.False(InstallerLicense.IsValidLicense(data));
+            data.License = "not base64";
+            Assert.Equal("Invalid license data.", Assert.Throws<Exception>(() => InstallerLicense.IsValidLicense(data)).Message);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace LicenseInstaller
     /// </summary>
     static class License
     {
-        private const String RegistryHostsKey = "SOFTWARE\\Extended Results\\Filter WebPart\\Hosts";
+        private const String RegistryHostsKey = RegistryData.appHostsKey;
 
         /// <summary>
         /// Determines whether license is valid
