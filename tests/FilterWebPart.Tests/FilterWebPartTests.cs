@@ -1,6 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
+using System.Web;
+using System.Web.UI;
 using Xunit;
 using Part = FilterWebPart.FilterWebPart;
 
@@ -37,6 +40,21 @@ namespace FilterWebPart.Tests
             Assert.Same(part, part.ConnectionInterface());
             Assert.Empty(parameters);
             Assert.Same(schema, part.Schema);
+        }
+
+        [Fact]
+        public void UnlicensedHostGetsTheExpiredTrialOnly()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://unlicensed.example/", ""), new HttpResponse(TextWriter.Null));
+            var part = new Part();
+            var html = new StringWriter();
+
+            part.FindControl("Part"); // creates the child controls, as the page does before it renders
+            foreach (Control control in ((Control)part).Controls)
+                control.RenderControl(new HtmlTextWriter(html));
+
+            Assert.Single(((Control)part).Controls);
+            Assert.Contains("<span style=\"color:red;\">Trial period expired</span>", html.ToString());
         }
     }
 }
