@@ -436,6 +436,7 @@ namespace FilterWebPart
 				{
 					foreach (SPListItem item in list.Items)
 					{
+						if (item[internalNameField] == null) continue;
 						string value = item[internalNameField].ToString();
 
 						bool exists = false;
