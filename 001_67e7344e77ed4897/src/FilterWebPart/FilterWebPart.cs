@@ -419,9 +419,9 @@ namespace FilterWebPart
 
 				filterList.Items.Clear();
 
-				SPWeb context = (SPWeb)SPControl.GetContextWeb(this.Context);
+				SPWeb context = SPControl.GetContextWeb(this.Context);
 				
-				SPList list = (SPList)context.Lists[new Guid(listViewWebPart.ListName)];
+				SPList list = context.Lists[new Guid(listViewWebPart.ListName)];
 
 				SPField field = list.Fields.GetFieldByInternalName(internalNameField);
 				
