@@ -181,7 +181,7 @@ namespace FilterWebPart
             gridViewFilterFields.Width = Unit.Percentage(100);
             gridViewFilterFields.AutoGenerateColumns = false;
             gridViewFilterFields.GridLines = GridLines.None;
-            gridViewFilterFields.RowDeleting += new GridViewDeleteEventHandler(filterFields_RowDeleting);
+            gridViewFilterFields.RowDeleting += new GridViewDeleteEventHandler(gridViewFilterFields_RowDeleting);
             ButtonField buttonField = new ButtonField();
             buttonField.ButtonType = ButtonType.Image;
             buttonField.ImageUrl = "/_layouts/images/delitem.gif";
@@ -406,7 +406,7 @@ namespace FilterWebPart
             }
         }
 
-        void filterFields_RowDeleting(object sender, GridViewDeleteEventArgs e)
+        void gridViewFilterFields_RowDeleting(object sender, GridViewDeleteEventArgs e)
         {
             List<FilterField> filterFields = FilterField.GetListFromXml(filterFieldsXML.Text);
             filterFields.RemoveAt(e.RowIndex);
