@@ -16,22 +16,22 @@ namespace FilterWebPart.Licensing
         const Int32 KEY_WOW64_32KEY = 512;
         const Int32 KEY_WOW64_64KEY = 256;
 
-        static RegistryKey GetRegestryKey(string patch, int regParam)
+        static RegistryKey GetRegestryKey(string path, int regParam)
         {
             FieldInfo hkeyField = GetHkeyField();
             RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
-            SafeHandle h1 = (SafeHandle)(hkeyField.GetValue(localMachine));
-            IntPtr h2 = h1.DangerousGetHandle();
-            IntPtr res;
-            IntPtr res1;
-            int a2 = RegCreateKeyEx(h2, patch, 0, null, 0, KEY_QUERY_VALUE | KEY_SET_VALUE | KEY_CREATE_SUB_KEY | regParam, 0, out res, out res1);
-            if (a2 != 0) throw new Exception("Cannot create registry key");
-            SafeHandle preg = CreateRegistrySafeHandle(res);
+            SafeHandle hkeyHandle = (SafeHandle)(hkeyField.GetValue(localMachine));
+            IntPtr hkey = hkeyHandle.DangerousGetHandle();
+            IntPtr newKeyHandle;
+            IntPtr disposition;
+            int result = RegCreateKeyEx(hkey, path, 0, null, 0, KEY_QUERY_VALUE | KEY_SET_VALUE | KEY_CREATE_SUB_KEY | regParam, 0, out newKeyHandle, out disposition);
+            if (result != 0) throw new Exception("Cannot create registry key");
+            SafeHandle newKeySafeHandle = CreateRegistrySafeHandle(newKeyHandle);
             RegistryKey newKey =
                 (RegistryKey)
                 Activator.CreateInstance(typeof(RegistryKey),
                                          BindingFlags.NonPublic | BindingFlags.Instance,
-                                         null, new object[] { preg, true }, null);
+                                         null, new object[] { newKeySafeHandle, true }, null);
             return newKey;
         }
 
