@@ -154,7 +154,7 @@ namespace LicenseInstaller
         private void licenseInstallButton_Click(object sender, System.EventArgs e)
         {
             String licenseString = null;
-            LicenseData licenseFile;
+            LicenseData licenseData;
 
             if (fromStringRadioButton.Checked)
             {
@@ -180,7 +180,7 @@ namespace LicenseInstaller
 
             try
             {
-                licenseFile = LicenseData.LoadFromBase64String(licenseString);
+                licenseData = LicenseData.LoadFromBase64String(licenseString);
             }
             catch
             {
@@ -188,10 +188,10 @@ namespace LicenseInstaller
                 return;
             }
 
-            if (DialogResult.Yes == MessageBox.Show(String.Format("Are you really want to install license for host: {0}?", licenseFile.Host), 
+            if (DialogResult.Yes == MessageBox.Show(String.Format("Are you really want to install license for host: {0}?", licenseData.Host), 
                 "LicenseInstaller", MessageBoxButtons.YesNo, MessageBoxIcon.Question))
             {
-                InstallLicense(licenseFile);
+                InstallLicense(licenseData);
             }
         }
 
